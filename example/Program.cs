@@ -14,6 +14,8 @@ var players = args.Select(a => new PlayerInfo
 var room = new RpsServerRoom();
 room.OnRoomStart(players, new ConsoleRoomCtx());
 
+string[] choiceNames = { "rock", "paper", "scissors" };
+
 while (Console.ReadLine() is { } line)
 {
     var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -21,17 +23,12 @@ while (Console.ReadLine() is { } line)
         && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dt))
         room.OnTick(dt);
     else if (words.Length == 2 && int.TryParse(words[0], out var playerId)
-             && Array.IndexOf(ChoiceNames, words[1]) is var index and >= 0)
+             && Array.IndexOf(choiceNames, words[1]) is var index and >= 0)
         room.OnMessage(playerId, new NetMessage(RpsServerRoom.ChoiceOpcode, new[] { (byte)(index + (byte)Choice.Rock) }));
     else if (words.Length > 0)
         Console.WriteLine($"skipped: {line}");
 }
 room.OnRoomEnd();
-
-partial class Program
-{
-    private static readonly string[] ChoiceNames = { "rock", "paper", "scissors" };
-}
 
 sealed class SystemRandom : IRandom
 {
