@@ -71,6 +71,7 @@ public class RpsServerRoomTests
         room.OnMessage(7, Choose(Choice.Rock));
         room.OnMessage(7, Choose(Choice.Paper));
         room.OnMessage(9, Choose(Choice.None));
+        room.OnMessage(9, new NetMessage(RpsServerRoom.ChoiceOpcode, new byte[] { 4 }));
         room.OnMessage(11, Choose(Choice.Paper));
         room.OnMessage(9, new NetMessage(2, new[] { (byte)Choice.Paper }));
         Tick(room, 1);

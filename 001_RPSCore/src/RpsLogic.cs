@@ -36,7 +36,7 @@ namespace RPS.Core
             {
                 // 只在“选择”阶段收第一次选择；其余输入静默丢弃。
                 if (state.Phase == RpsPhase.Choosing && state.Choices[input.Seat] == Choice.None
-                    && input.Choice != Choice.None)
+                    && input.Choice is Choice.Rock or Choice.Paper or Choice.Scissors)
                     state.Choices[input.Seat] = input.Choice;
                 // A choice never advances time, so phase changes only happen on ticks.
                 return new StepResult<RpsState, RpsEvent>(state, events);
