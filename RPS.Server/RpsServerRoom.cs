@@ -61,8 +61,7 @@ public sealed class RpsServerRoom : IGameServerRoom
 
         // The tick step runs after the AI choices above, so a round where both seats are filled
         // can resolve in the same tick.
-        var step = _logic.Step(_state, RpsInput.Tick(dt), _ctx!.Random);
-        _state = step.State;
+        _state = _logic.Step(_state, RpsInput.Tick(dt), _ctx!.Random).State;
         Broadcast();
 
         if (_state.Phase == RpsPhase.Finished)
